@@ -1,0 +1,14 @@
+/// <summary>
+/// Тип маркера для текущего местоположения
+/// </summary>
+public enum OnlineMapsLocationServiceMarkerType
+{
+    /// <summary>
+    /// Двухмерный маркер
+    /// </summary>
+    twoD,
+    /// <summary>
+    /// Трёхмерный маркер
+    /// </summary>
+    threeD
+}

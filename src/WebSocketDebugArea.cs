@@ -1,0 +1,143 @@
+using UnityEngine;
+
+using System;
+using UnityEngine.UI;
+
+public class WebSocketDebugArea : MonoBehaviour
+{
+	public WebProtocol webProtocolInstance;
+
+	public GameObject operationPanel;
+
+	public InputField pointIdInput;
+	public InputField outputDataInput;
+
+	public Text incomingServerDataText;
+
+	public Button connectButton;
+
+	void Start ()
+	{
+	
+	}
+
+	public void clearIncoming()
+	{
+		if (incomingServerDataText != null)
+		{
+			incomingServerDataText.text = string.Empty;
+			incomingServerDataText.gameObject.SetActive(false);
+			incomingServerDataText.gameObject.SetActive(true);
+		}
+	}
+
+	public void clearOutput()
+	{
+		if (outputDataInput != null)
+		{
+			outputDataInput.text = string.Empty;
+		}
+	}
+	
+	public void connect()
+	{
+		if (webProtocolInstance != null)
+		{
+			webProtocolInstance.setCurrentGeoPointId(int.Parse(pointIdInput.text.Trim()));
+
+			if (webProtocolInstance.ws == null || webProtocolInstance.getLastWebSocketGeoPointId() != webProtocolInstance.currentWebSocketGeoPointId)
+			{
+				webProtocolInstance.initSocket();
+			}
+			
+			webProtocolInstance.ws.OnOpen += (sender, e) =>
+			{
+				if (incomingServerDataText != null)
+				{
+					incomingServerDataText.text += (incomingServerDataText.text.Length > 0 ? "\n" : string.Empty) + 
+						"--open connection-- " + WebProtocol.connectedUrl;
+				}
+
+				if (operationPanel != null)
+				{
+					operationPanel.SetActive(true);
+				}
+				if (connectButton != null)
+				{
+					connectButton.interactable = false;
+				}
+			};
+			
+			webProtocolInstance.ws.OnMessage += (sender, e) =>
+			{
+				if (e.Type == WebSocketSharp.Opcode.Text)
+				{
+					if (incomingServerDataText != null)
+					{
+						incomingServerDataText.text += (incomingServerDataText.text.Length > 0 ? "\n" : string.Empty) +
+							"--message--TEXT[" + e.Data.Length + "]\n" + e.Data;
+					}
+				}
+				
+				if (e.Type == WebSocketSharp.Opcode.Binary)
+				{
+					if (incomingServerDataText != null)
+					{
+						incomingServerDataText.text += (incomingServerDataText.text.Length > 0 ? "\n" : string.Empty) +
+							"--message--BINARY[" + e.RawData.Length + "]";
+					}
+				}
+			};
+			
+			webProtocolInstance.ws.OnError += (sender, e) =>
+			{
+				if (incomingServerDataText != null)
+				{
+					incomingServerDataText.text += (incomingServerDataText.text.Length > 0 ? "\n" : string.Empty) +
+						"--error--\n" + e.Message;
+				}
+			};
+			
+			webProtocolInstance.ws.OnClose += (sender, e) =>
+			{
+				if (incomingServerDataText != null)
+				{
+					incomingServerDataText.text += (incomingServerDataText.text.Length > 0 ? "\n" : string.Empty) +
+						"--close--";
+				}
+
+				if (operationPanel != null)
+				{
+					operationPanel.SetActive(false);
+				}
+
+				if (connectButton != null)
+				{
+					connectButton.interactable = true;
+				}
+			};
+
+			webProtocolInstance.connectWebSocket();
+		}
+	}
+	
+	public void send()
+	{
+		if (webProtocolInstance != null)
+		{
+			webProtocolInstance.sendVote();
+		}
+	}
+
+	public void close()
+	{
+		if (webProtocolInstance != null)
+		{
+			webProtocolInstance.closeWebSocket();
+		}
+		if (connectButton != null)
+		{
+			connectButton.interactable = true;
+		}
+	}
+}
