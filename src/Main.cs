@@ -98,9 +98,7 @@ public class Main : MonoBehaviour
 
         byte[] bytes = currentScreenshotTexture.EncodeToJPG(100);
 
-        // The hh format is a 12-hour clock with no AM/PM, so captures made twelve hours apart in
-        // the same second share a name and overwrite each other.
-        string filename = Application.persistentDataPath + "/vzlom_screenshot_" + System.DateTime.Now.ToString("yyyy-MM-dd_hh-mm-ss") + ".jpg";
+        string filename = Application.persistentDataPath + "/vzlom_screenshot_" + System.DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss") + ".jpg";
         savedScreenshotPath = filename;
         Debug.Log(filename);
         // The file is written only on Android. Other platforms still set savedScreenshotPath, but

@@ -259,6 +259,7 @@ public class PinManager : MonoBehaviour {
                 newPinData[i].pin.pinTransform.manager = this;
                 newPinData[i].pin.pinTransform.rectTransform = rectTransform;
                 newPinData[i].pin.pinTransform.map = onlineMaps;
+                newPinData[i].pin.pinTransform.selfPin = selfPin;
 
 
                 Button btn = pin.GetComponent<Button>();

@@ -580,7 +580,7 @@ public class WebProtocol: MonoBehaviour
 
 		if (ws != null)
 		{
-			ws.Dispose();
+			((IDisposable)ws).Dispose();
 		}
 
 		isError = false;
@@ -605,7 +605,7 @@ public class WebProtocol: MonoBehaviour
 		
 		ws.OnMessage += (sender, e) =>
 		{
-			if (e.Type == WebSocketSharp.Opcode.Text)
+			if (e.IsText)
 			{
 				Debug.Log ("Вэбсокет получил сообщение\n" + e.Data);
 
@@ -632,7 +632,7 @@ public class WebProtocol: MonoBehaviour
 				}
 			}
 			
-			if (e.Type == WebSocketSharp.Opcode.Binary)
+			if (e.IsBinary)
 			{
 				Debug.Log ("OnMessage BINARY");
 			}

@@ -70,7 +70,7 @@ public class WebSocketDebugArea : MonoBehaviour
 			
 			webProtocolInstance.ws.OnMessage += (sender, e) =>
 			{
-				if (e.Type == WebSocketSharp.Opcode.Text)
+				if (e.IsText)
 				{
 					if (incomingServerDataText != null)
 					{
@@ -79,7 +79,7 @@ public class WebSocketDebugArea : MonoBehaviour
 					}
 				}
 				
-				if (e.Type == WebSocketSharp.Opcode.Binary)
+				if (e.IsBinary)
 				{
 					if (incomingServerDataText != null)
 					{
