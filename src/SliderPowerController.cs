@@ -14,7 +14,7 @@ public class SliderPowerController : MonoBehaviour
 
     public void updateInteractableOfVoteButton()
     {
-        voteButton.interactable = PinManager.instance.selfPin.doesTheButtonEnabled() || WebProtocol.freeVotes > 0;
+        voteButton.interactable = WebProtocol.instance.pinManager.selfPin.doesTheButtonEnabled() || WebProtocol.freeVotes > 0;
     }
 
     /// <summary>

@@ -4,6 +4,7 @@
 // enums stay in src/.
 using System;
 using UnityEngine;
+using UnityEngine.EventSystems;
 
 public class OnlineMaps : MonoBehaviour
 {
@@ -153,6 +154,7 @@ public class OnlineMapsTileSetControl : OnlineMapsControlBase
     bool dragging;
     Vector2 lastTouch;
     bool pinching;
+    bool overUI;
     float startDistance;
 
     void Update()
@@ -163,6 +165,10 @@ public class OnlineMapsTileSetControl : OnlineMapsControlBase
             if (map == null) return;
         }
         int count = Input.touchCount;
+        // A gesture that begins on a UI element belongs to the UI, not to the map.
+        if (count == 0) overUI = false;
+        else if (!dragging && !pinching && !overUI && EventSystem.current != null) overUI = EventSystem.current.IsPointerOverGameObject(Input.GetTouch(0).fingerId);
+        if (overUI) return;
         if (count >= 2)
         {
             dragging = false;
@@ -207,6 +213,8 @@ public class OnlineMapsTileSetControl : OnlineMapsControlBase
     {
         if (map.transform.localScale.x == scale) return;
         map.transform.localScale = Vector3.one * scale;
+        // The tileset is scaled about its centre, which sits at (-w/2, 0, h/2) at scale 1.
+        map.transform.localPosition = new Vector3(map.tilesetSize.x * 0.5f * (scale - 1), 0, map.tilesetSize.y * 0.5f * (1 - scale));
         if (OnSmoothZoomProcess != null) OnSmoothZoomProcess();
     }
 

@@ -6,6 +6,37 @@ using UnityEngine.Events;
 namespace UnityEngine.EventSystems
 {
     public class UIBehaviour : MonoBehaviour { }
+
+    // Tells whether a finger is on a UI element: an active graphic under it whose canvas groups
+    // let raycasts through.
+    public class EventSystem : UIBehaviour
+    {
+        public static EventSystem current { get; private set; }
+
+        void OnEnable() { current = this; }
+
+        public bool IsPointerOverGameObject(int pointerId)
+        {
+            Touch touch = EngineHost.touches.Find(t => t.fingerId == pointerId);
+            foreach (MonoBehaviour mb in EngineHost.behaviours)
+            {
+                var g = mb as UI.Graphic;
+                if (g != null && !g.destroyed && g.isActiveAndEnabled && g.raycastTarget && g.rectTransform != null
+                    && RectTransformUtility.RectangleContainsScreenPoint(g.rectTransform, touch.position) && Raycastable(g.transform)) return true;
+            }
+            return false;
+        }
+
+        static bool Raycastable(Transform t)
+        {
+            for (; t != null; t = t.parent)
+            {
+                var group = t.GetComponent<CanvasGroup>();
+                if (group != null && !group.blocksRaycasts) return false;
+            }
+            return true;
+        }
+    }
 }
 
 namespace UnityEngine
@@ -33,6 +64,7 @@ namespace UnityEngine.UI
     {
         public Color color { get; set; } = Color.white;
         public RectTransform rectTransform { get { return transform as RectTransform; } }
+        public bool raycastTarget { get; set; } = true;
     }
 
     public class Image : Graphic
