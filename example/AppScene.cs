@@ -319,7 +319,7 @@ public class AppScene
         // One tileset pixel is MapScale canvas units; the constant shifts the projection's origin to
         // the map's centre at that scale: (1 - 2 * magicConstant) * scale = 1.
         pinManager.scale = MapScale;
-        pinManager.magicConstant = (1 - 1 / MapScale) / 2;
+        pinManager.magicConstant = (1 - 1 / (double)MapScale) / 2;
         pinManager.routeController = routeController;
         pinManager.onlineMaps = map;
         pinManager.canvasRect = canvas;
