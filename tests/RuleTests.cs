@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 using SimpleJSON;
 using UnityEngine;
 using Xunit;
@@ -25,11 +24,11 @@ public class RuleTests : AppTest
         typeof(WebProtocol).GetMethod("readPoints", Any, null, new[] { typeof(JSONNode) }, null).Invoke(scene.webProtocol, new object[] { data });
     }
 
-    /// <summary>Runs a routine that only waits on its request (yield null) to its end, off the frame loop.</summary>
-    static void Drive(IEnumerator routine)
+    /// <summary>Runs a routine that only waits on its request (yield null) to its end, a frame per step.</summary>
+    void Drive(IEnumerator routine)
     {
         var clock = System.Diagnostics.Stopwatch.StartNew();
-        while (routine.MoveNext()) { Assert.True(clock.Elapsed.TotalSeconds < 10, "request timed out"); Thread.Sleep(5); }
+        while (routine.MoveNext()) { Assert.True(clock.Elapsed.TotalSeconds < 10, "request timed out"); driver.Frame(); }
     }
 
     static string Point(int id, string name, double lng, double lat, int donald, int hillary, int dId, int hId)

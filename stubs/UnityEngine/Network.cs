@@ -1,5 +1,6 @@
 // Stands in for Unity's WWW and WWWForm: HTTP requests over one shared HttpClient, started at once
-// and finished in the background, so a script polls isDone from frame to frame.
+// and finished in the background, so a script polls isDone from frame to frame; as in Unity, a
+// request is never done in the frame that started it.
 using System;
 using System.Collections.Generic;
 using System.Net.Http;
@@ -16,11 +17,12 @@ namespace UnityEngine
         volatile bool done;
         string _error;
         byte[] _bytes = new byte[0];
+        readonly int startFrame = Time.frameCount;
 
         public string url { get; private set; }
-        public bool isDone { get { return done; } }
-        public string error { get { return done ? _error : null; } }
-        public byte[] bytes { get { return done ? _bytes : new byte[0]; } }
+        public bool isDone { get { return done && Time.frameCount > startFrame; } }
+        public string error { get { return isDone ? _error : null; } }
+        public byte[] bytes { get { return isDone ? _bytes : new byte[0]; } }
         public string text { get { return Encoding.UTF8.GetString(bytes); } }
 
         public WWW(string url)
