@@ -190,8 +190,7 @@ public class OnlineMapsTileSetControl : OnlineMapsControlBase
             float scale = map.transform.localScale.x;
             int steps = (int)Math.Round(Math.Log(scale, 2));
             SetScale(1);
-            int z = Math.Max(map.zoom + steps, Math.Max(minZoom, OnlineMaps.MIN_ZOOM));
-            map.zoom = z;
+            map.zoom = Math.Max(map.zoom + steps, minZoom);
         }
         if (count == 1)
         {

@@ -262,7 +262,6 @@ namespace SimpleJSON
     {
         string text;
         public JSONNumber(string text) { this.text = text; }
-        public JSONNumber(double value) { text = value.ToString("R", CultureInfo.InvariantCulture); }
         public override string Value { get { return text; } set { text = value ?? "0"; } }
         public override string ToString() { return text; }
     }

@@ -102,7 +102,6 @@ namespace UnityEngine
         /// <summary>Drops every object and pending work, restarts the clock and the phone: a fresh start.</summary>
         public static void Reset()
         {
-            foreach (MonoBehaviour mb in behaviours) mb.destroyed = true;
             foreach (GameObject go in roots.ToArray()) MarkDestroyed(go);
             roots.Clear();
             behaviours.Clear();

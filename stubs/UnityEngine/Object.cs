@@ -263,7 +263,6 @@ namespace UnityEngine
                 Debug.LogError("Coroutine '" + methodName + "' couldn't be started!");
                 return null;
             }
-            if (!gameObject.activeInHierarchy) return StartCoroutine(null, methodName);
             return StartCoroutine((IEnumerator)m.Invoke(this, null), methodName);
         }
 
