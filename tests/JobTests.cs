@@ -177,15 +177,17 @@ public class JobTests : AppTest
         Assert.Equal(before, Total(101));
         Assert.NotNull(scene["MapUI"].transform.Find("FingerDONALD_CHEER(Clone)"));
 
-        Run("tap Booth 1 Red Square", "tap VoteButton");
+        Run("slide VotePower 2", "tap Booth 1 Red Square", "tap VoteButton");
         PinAnimatorController red = Pin(RedSquare);
-        WaitUntil(() => red.data.donaldVotes == before + 5, 6);
-        Assert.Equal(before + 5, Total(101));
-        Assert.Equal(5, scene.pinManager.lastDeltaVibes);
+        WaitUntil(() => red.data.donaldVotes == before + 2, 6);
+        Assert.Equal(before + 2, Total(101));
+        Assert.Equal(2, scene.pinManager.lastDeltaVibes);
         Assert.Same(red, scene.pinManager.lastShakedPin);
         // The pin info blinks between the count without and with the new vibes.
         WaitUntil(() => scene.pinManager.pinInfoDonaldText.text == before.ToString());
-        WaitUntil(() => scene.pinManager.pinInfoDonaldText.text == (before + 5).ToString());
+        WaitUntil(() => scene.pinManager.pinInfoDonaldText.text == (before + 2).ToString());
+        // A weak vote (3 or less) shows the message about stronger vibes after the fingers.
+        WaitUntil(() => scene["VibesMessage"].activeSelf, 6);
     }
 
     [Fact]
@@ -196,7 +198,7 @@ public class JobTests : AppTest
         scene.webProtocol.interactionId = "301";
         scene.webProtocol.votedForce = 2;
         int before = Total(301);
-        scene.Get<InputField>("PointId").text = "3";
+        Run("type PointId 3");
         Text incoming = scene.Get<Text>("DebugIncoming");
 
         // Connecting sends the vote; the answer shows, and the socket closes once it came.
@@ -377,16 +379,20 @@ public class JobTests : AppTest
         Assert.Same(scene["PinsView"].transform, scene["ArCandidates"].transform.parent);
 
         // Two fingers: spread to twice the distance and turn a quarter.
-        EngineHost.touches.Add(new Touch(0, new Vector2(440, 1300), TouchPhase.Began));
-        EngineHost.touches.Add(new Touch(1, new Vector2(640, 1300), TouchPhase.Began));
-        driver.Frame();
-        EngineHost.touches[0] = new Touch(0, new Vector2(540, 1100), TouchPhase.Moved);
-        EngineHost.touches[1] = new Touch(1, new Vector2(540, 1500), TouchPhase.Moved);
-        driver.Frame();
+        Run("pinch 540 1300 200 400 90");
         Assert.Equal(2, sticker.localScale.x, 2);
         Assert.Equal(270, sticker.localEulerAngles.z, 1);
-        EngineHost.touches.Clear();
-        driver.Frame();
+    }
+
+    [Fact]
+    public void ScriptExceptionAndWordForNumberArePrintedAndTheAppGoesOn()
+    {
+        LaunchToMap();
+        // Before the practice vote is used there is no socket: connecting throws, as the script is written.
+        string output = Output(() => Run("tap DebugConnect", "swipe left", "location 55.7560 37.6180"));
+        Assert.Contains("NullReferenceException", output);
+        Assert.Contains("swipe X1 Y1 X2 Y2", output);
+        WaitUntil(() => scene.Get<Text>("PlaceName").text == RedSquare, 6);
     }
 
     [Fact]
