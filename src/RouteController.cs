@@ -528,7 +528,7 @@ public partial class RouteController : MonoBehaviour
 		if (OnlineMaps.instance.zoom != cachedMapZoom)
 		{
 			cachedMapZoom = OnlineMaps.instance.zoom;
-			update(UpdateState.LAYOUT);
+			update(UpdateState.LAYOUT | UpdateState.POSITION);
 		}
 		if (OnlineMaps.instance.position.x != cachedMapPositionX || OnlineMaps.instance.position.y != cachedMapPositionY)
 		{

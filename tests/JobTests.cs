@@ -240,8 +240,10 @@ public class JobTests : AppTest
         Run("swipe 540 1300 740 1300", "wait 0.2");
         Assert.InRange(route.transform.position.x - before.x, 195f, 205f);
         Vector2 last = route.points[2];
+        Vector3 place = route.transform.localPosition;
         Run("pinch 540 1300 200 400", "wait 0.2");
         Assert.Equal(2, route.points[2].magnitude / last.magnitude, 1);
+        Assert.Equal(2, route.transform.localPosition.magnitude / place.magnitude, 1);
     }
 
     [Fact]
