@@ -101,7 +101,7 @@ public class CustomSlider : MonoBehaviour
 	public bool mainSlider = true;
 	void Start ()
 	{
-		if(Application.platform == RuntimePlatform.OSXPlayer)
+		if(Application.platform == RuntimePlatform.IPhonePlayer)
 			iosSpeedAmplifier = 2.00f;
 		else
 			iosSpeedAmplifier = 1.00f;
@@ -257,7 +257,7 @@ public class CustomSlider : MonoBehaviour
 				}
 				else if(Mathf.Abs(currentRightSpeed) > rightMinSpeed)
 				{
-					if(delta < 0) direction = OVERSWIPE_DIRECTION.WANTS_RIGHT;
+					if(delta > 0) direction = OVERSWIPE_DIRECTION.WANTS_RIGHT;
 					else direction = OVERSWIPE_DIRECTION.WANTS_LEFT;
 				}
 				else
@@ -357,7 +357,7 @@ public class CustomSlider : MonoBehaviour
 				}
 				else if(Mathf.Abs(currentRightSpeed) > rightMinSpeed)
 				{
-					if(delta.x < 0) direction = OVERSWIPE_DIRECTION.WANTS_RIGHT;
+					if(delta.x > 0) direction = OVERSWIPE_DIRECTION.WANTS_RIGHT;
 					else direction = OVERSWIPE_DIRECTION.WANTS_LEFT;
 				}
 				else

@@ -56,6 +56,7 @@ public class DraggableTarget : MonoBehaviour
 
 
 				inputDetected = Input.touchCount;
+				startPosition = target.localPosition;
 
 
 

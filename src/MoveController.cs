@@ -151,9 +151,9 @@ public class MoveController : MonoBehaviour {
                 scale = Vector2.Distance(Input.GetTouch(0).position, Input.GetTouch(1).position) / startDistance;
                 rotationVector = (Input.GetTouch(0).position - Input.GetTouch(1).position).normalized;
                 zangle = Vector2.Angle(startRotationVector, rotationVector);
-                // Vector2.Angle is unsigned (0 to 180), so the sign comes from comparing the two
-                // atan2 headings.
-                zangle *= Mathf.Atan2(startRotationVector.y, startRotationVector.x) > Mathf.Atan2(rotationVector.y, rotationVector.x) ? -1 : 1;
+                // Vector2.Angle is unsigned (0 to 180), so the sign comes from the z of the two
+                // vectors' cross product, which does not wrap at 180 degrees as headings do.
+                zangle *= startRotationVector.x * rotationVector.y - startRotationVector.y * rotationVector.x < 0 ? -1 : 1;
             }
             else {
                 offset = Input.GetTouch(0).position - startPosition;
@@ -197,7 +197,7 @@ public class MoveController : MonoBehaviour {
             target.anchoredPosition = startTargetPosition +
                 (!freezPosition ? offset * screenScale : Vector2.zero) +
               (!freezScale ? (1 - scale) * startScaleOffset * screenScale : Vector2.zero) +
-              (!freezRotation ? (Vector2)(Quaternion.Euler(0, 0, zangle) * scaleOffset) * screenScale : Vector2.zero);
+              (!freezRotation ? (Vector2)(scaleOffset - Quaternion.Euler(0, 0, zangle) * scaleOffset) * screenScale : Vector2.zero);
         }
     }
 

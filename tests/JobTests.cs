@@ -375,6 +375,14 @@ public class JobTests : AppTest
         Assert.False(scene.Get<CanvasGroup>("Sticker").blocksRaycasts);
         // The dragged target follows in camera space while the finger is down.
         Assert.Same(Camera.main.transform, scene["ArCandidates"].transform.parent);
+        // A second finger neither snaps the dragged target back nor jumps the sticker to the pinch centre.
+        Vector3 dragged = scene["ArCandidates"].transform.localPosition;
+        Vector2 moved = sticker.anchoredPosition;
+        EngineHost.touches.Add(new Touch(1, new Vector2(400, 100), TouchPhase.Began));
+        driver.Frame();
+        Assert.Equal(dragged, scene["ArCandidates"].transform.localPosition);
+        Assert.Equal(moved.x, sticker.anchoredPosition.x, 1);
+        Assert.Equal(moved.y, sticker.anchoredPosition.y, 1);
         EngineHost.touches.Clear();
         driver.Frame();
         Assert.True(scene.Get<CanvasGroup>("Sticker").blocksRaycasts);
@@ -383,7 +391,7 @@ public class JobTests : AppTest
         // Two fingers: spread to twice the distance and turn a quarter.
         Run("pinch 540 1300 200 400 90");
         Assert.Equal(2, sticker.localScale.x, 2);
-        Assert.Equal(270, sticker.localEulerAngles.z, 1);
+        Assert.Equal(90, sticker.localEulerAngles.z, 1);
     }
 
     [Fact]

@@ -269,7 +269,7 @@ public class RuleTests : AppTest
         Assert.True(intro.dots[1].isOn);
 
         Run("swipe 400 960 550 960");                  // a slow drag back, less than overSwipeValue past half
-        Assert.Equal(CustomSlider.OVERSWIPE_DIRECTION.WANTS_RIGHT, intro.direction);
+        Assert.Equal(CustomSlider.OVERSWIPE_DIRECTION.WANTS_LEFT, intro.direction);
         WaitUntil(() => intro.pageIndex == 1);
         Run("wait 0.5");
         Assert.Equal(1f, intro.pageIndex);
