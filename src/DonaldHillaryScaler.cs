@@ -80,7 +80,7 @@ public class DonaldHillaryScaler : MonoBehaviour
 		// vote sets the share between the two: vote 0 shows only donald, at 1.2 times the ratio,
 		// and vote 1 only hillary. smoothing is a per-frame Lerp factor.
 		donald.localScale = Vector3.Lerp( donald.localScale, 1.2f * Vector3.one * votesRatio * (1-vote), smoothing );
-		donald.anchoredPosition = new Vector2( -125 * hillary.localScale.x, - 145 + -donald.sizeDelta.y * (1-vote * .1f)  * useYMoving);
+		donald.anchoredPosition = new Vector2( -125 * hillary.localScale.x, - 145 + -donald.sizeDelta.y * (1-vote) * .1f  * useYMoving);
 		// The portrait favoured by vote gets sibling index 1 and draws on top.
 		donald.transform.SetSiblingIndex( Mathf.RoundToInt(1-vote) );
 

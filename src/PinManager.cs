@@ -71,6 +71,9 @@ public class PinManager : MonoBehaviour {
 
     public UnityEvent OnHittestRequest;
 
+    // The map handlers added on enable, kept so that OnDisable can remove them.
+    Action onChangePosition, onChangeZoom, onSmoothZoomProcess;
+
     void Start()
     {
         instance = this;
@@ -595,12 +598,12 @@ public class PinManager : MonoBehaviour {
         // Ratio of canvas height to tileset height, e.g. 1920 / 960 = 2.
         mapUIScale = canvasRect.sizeDelta.y / onlineMaps.tilesetSize.y;
 
-        onlineMaps.OnChangePosition += () => {
+        onlineMaps.OnChangePosition += onChangePosition = () => {
             updateDragAll();
             hittestNewRequest(false);
         };
 
-         onlineMaps.OnChangeZoom += () =>
+         onlineMaps.OnChangeZoom += onChangeZoom = () =>
         {
             if (onlineMaps.zoom < minZoom)
             {
@@ -625,6 +628,16 @@ public class PinManager : MonoBehaviour {
         StartCoroutine("updateManyPinsLoop");
     }
 
+    void OnDisable()
+    {
+        onlineMaps.OnChangePosition -= onChangePosition;
+        onlineMaps.OnChangeZoom -= onChangeZoom;
+        if (onlineMaps.control != null)
+        {
+            ((OnlineMapsTileSetControl)onlineMaps.control).OnSmoothZoomProcess -= onSmoothZoomProcess;
+        }
+    }
+
     /// <summary>
     /// The map control may not exist yet. The call retries every 0.1 s until it does, and
     /// CancelInvoke keeps at most one retry pending. The cast requires a tileset control.
@@ -635,7 +648,7 @@ public class PinManager : MonoBehaviour {
         if (onlineMaps.control != null)
         {
             ((OnlineMapsTileSetControl)onlineMaps.control).minZoom = minZoom;
-            ((OnlineMapsTileSetControl)onlineMaps.control).OnSmoothZoomProcess += () =>
+            ((OnlineMapsTileSetControl)onlineMaps.control).OnSmoothZoomProcess += onSmoothZoomProcess = () =>
             {
                 updateDragAll();
                 selfPin.updateRadiusRect();

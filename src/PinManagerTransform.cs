@@ -286,7 +286,8 @@ public class PinManagerTransform : MonoBehaviour
         Gn = Vector3.Lerp(Gn, dir,1-accelerometrNoiseReduction).normalized ;
         antiGn = Gn * -1;
         
-        pureMagnetic = Vector3.Lerp(pureMagnetic, Input.compass.rawVector.normalized,1-magneticNoiseReduction).normalized;
+        // The last vector is kept z-flipped (below), so it is flipped back before it is blended with a new reading.
+        pureMagnetic = Vector3.Lerp(Vector3.Scale(pureMagnetic, new Vector3(1, 1, -1)), Input.compass.rawVector.normalized,1-magneticNoiseReduction).normalized;
 
         // With no magnetic data, a direction derived from gravity that turns 15 degrees per second
         // stands in, so the cross products below never collapse to zero.

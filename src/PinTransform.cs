@@ -43,7 +43,7 @@ public class PinTransform : MonoBehaviour
     /// direction from the self pin is kept, distance is discarded.
     /// </summary>
     public void gotoArMode() {
-        Vector3 dir = selfPin.transform.localPosition - transform.localPosition;
+        Vector3 dir = transform.localPosition - selfPin.transform.localPosition;
         dir = new Vector3(dir.x, 0, dir.y);
         dir.Normalize();
         dir *= manager.radius;

@@ -75,8 +75,8 @@ public partial class RouteController : MonoBehaviour
 				url += "&waypoints=";
 				for(int i = 0; i < wayPoints.Count; i++)
 				{
-					// Several waypoints are appended with no separator between them.
-					url += wayPoints[i].y + "," + wayPoints[i].x;
+					// Several waypoints are separated by |.
+					url += (i > 0 ? "|" : "") + wayPoints[i].y + "," + wayPoints[i].x;
 				}
 			}
 			return url;
@@ -263,6 +263,12 @@ public partial class RouteController : MonoBehaviour
 	void OnEnable()
 	{
 		init();
+		// Deactivation stopped the loop; segments still in the list go on loading.
+		if (loadingSegments.Count > 0)
+		{
+			StopCoroutine("loadingSegmentsLoop");
+			StartCoroutine("loadingSegmentsLoop");
+		}
 	}
 	public void init()
 	{

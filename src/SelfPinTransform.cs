@@ -27,14 +27,18 @@ public class SelfPinTransform : PinTransform
         }
         if (map != null)
         {
-            // A new lambda is subscribed on each enable and never removed, so re-enabling adds
-            // another drag() call per map move.
-            map.OnChangePosition += () => { drag(); };
+            // Removed first, as Start calls OnEnable again; OnDisable removes it too.
+            map.OnChangePosition -= drag;
+            map.OnChangePosition += drag;
         }
         startUpdateSelfPosition();
     }
     void OnDisable()
     {
+        if (map != null)
+        {
+            map.OnChangePosition -= drag;
+        }
         stopUpdateSelfPosition();
     }
 
@@ -64,9 +68,11 @@ public class SelfPinTransform : PinTransform
                 if (Input.location.status != LocationServiceStatus.Running) {
                     Input.location.Start();
                 }
-                // lastData may be stale or zero until the service reports Running.
-                lng = Input.location.lastData.longitude;
-                lat = Input.location.lastData.latitude;
+                // lastData may be stale or zero until the service reports Running, so it is read only then.
+                if (Input.location.status == LocationServiceStatus.Running) {
+                    lng = Input.location.lastData.longitude;
+                    lat = Input.location.lastData.latitude;
+                }
             }
             updateDirection();
             _doesTheButtonEnabled = false;

@@ -125,6 +125,16 @@ public class JobTests : AppTest
         Assert.InRange(red.localPosition.x / offset.x, 3.9f, 4.1f);
         Run("pinch 540 1300 400 6", "wait 0.2");
         Assert.Equal(scene.pinManager.minZoom, scene.map.zoom);
+
+        // The pins turned off and on keep one handler each on the map.
+        var control = (OnlineMapsTileSetControl)scene.map.control;
+        int moves = scene.map.OnChangePosition.GetInvocationList().Length, zooms = scene.map.OnChangeZoom.GetInvocationList().Length;
+        int smooth = control.OnSmoothZoomProcess.GetInvocationList().Length;
+        scene["Pins"].SetActive(false);
+        scene["Pins"].SetActive(true);
+        Assert.Equal(moves, scene.map.OnChangePosition.GetInvocationList().Length);
+        Assert.Equal(zooms, scene.map.OnChangeZoom.GetInvocationList().Length);
+        Assert.Equal(smooth, control.OnSmoothZoomProcess.GetInvocationList().Length);
     }
 
     [Fact]
@@ -262,6 +272,15 @@ public class JobTests : AppTest
         // Red Square is north-east of the user: the candidates stand that way.
         Vector3 candidates = scene["ArCandidates"].transform.localPosition;
         Assert.True(candidates.x > 0 && candidates.z > 0);
+        Vector3 booth = Pin(RedSquare).transform.localPosition;
+        Assert.True(booth.x > 0 && booth.z > 0);
+        // Smoothing the compass keeps the heading that an unsmoothed reading gives.
+        EngineHost.compassRawVector = new Vector3(20, -50, -15);
+        Run("wait 0.5");
+        Vector3 heading = scene["PinsView"].transform.localRotation * Vector3.forward;
+        scene.pinManagerTransform.magneticNoiseReduction = 0.5f;
+        Run("wait 0.5");
+        Assert.InRange(Vector3.Angle(heading, scene["PinsView"].transform.localRotation * Vector3.forward), 0f, 1f);
 
         Quaternion level = scene["PinsView"].transform.localRotation;
         EngineHost.acceleration = new Vector3(0, -0.7f, -0.7f);

@@ -477,6 +477,14 @@ public class RuleTests : AppTest
         Assert.Equal(new[] { failed }, rc.loadingSegments);
         WaitUntil(() => rc.loadingSegments.Count == 0, 10);
         Assert.Equal(RouteController.SegmentStatus.ERROR, failed.status);
+
+        // Two waypoints, and the controller turned off and on while the segment loads.
+        RouteController.RouteSegment stops = Segment(CentreLat, 2);
+        stops.initialize();
+        rc.gameObject.SetActive(false);
+        rc.gameObject.SetActive(true);
+        WaitUntil(() => rc.loadingSegments.Count == 0, 10);
+        Assert.Equal(6, stops.subPoints.Count);
     }
 
     [Fact]
