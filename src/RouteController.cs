@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 
 using SimpleJSON;
 
@@ -67,8 +68,8 @@ public partial class RouteController : MonoBehaviour
 			// The service expects lat,lng while the arrays store lng first, hence index 1 before
 			// 0.
 			string url = string.Format("http://maps.googleapis.com/maps/api/directions/json?origin={0}&destination={1}&mode={2}", 
-			                           startPoint[1] + "," + startPoint[0], 
-			                           endPoint[1] + "," + endPoint[0],
+			                           startPoint[1].ToString(CultureInfo.InvariantCulture) + "," + startPoint[0].ToString(CultureInfo.InvariantCulture), 
+			                           endPoint[1].ToString(CultureInfo.InvariantCulture) + "," + endPoint[0].ToString(CultureInfo.InvariantCulture),
 			                           mode.ToString());
 			if (wayPoints.Count > 0)
 			{
@@ -76,7 +77,7 @@ public partial class RouteController : MonoBehaviour
 				for(int i = 0; i < wayPoints.Count; i++)
 				{
 					// Several waypoints are separated by |.
-					url += (i > 0 ? "|" : "") + wayPoints[i].y + "," + wayPoints[i].x;
+					url += (i > 0 ? "|" : "") + wayPoints[i].y.ToString(CultureInfo.InvariantCulture) + "," + wayPoints[i].x.ToString(CultureInfo.InvariantCulture);
 				}
 			}
 			return url;

@@ -3,6 +3,7 @@ using System.Collections;
 using SimpleJSON;
 using System.Collections.Generic;
 using System;
+using System.Globalization;
 
 public class WebProtocol: MonoBehaviour
 {
@@ -220,7 +221,7 @@ public class WebProtocol: MonoBehaviour
 			distance = needDistance;
 
 			_geoPointsBusy = true;
-			string url = HTTP_SERVER_URL + "/hdar/apps/5/points/" + lng + "/" + lat + "/?d=" + distance;
+			string url = HTTP_SERVER_URL + "/hdar/apps/5/points/" + lng.ToString(CultureInfo.InvariantCulture) + "/" + lat.ToString(CultureInfo.InvariantCulture) + "/?d=" + distance.ToString(CultureInfo.InvariantCulture);
 
 			Debug.Log ("getGeoPoints " + lng.ToString("F5") + " " + lat.ToString("F5") + " d = " + distance.ToString());
 
@@ -757,8 +758,8 @@ public class WebProtocol: MonoBehaviour
 			+ "\"interaction_id\": [" + interactionIds + "],"
 				+ "\"value\": " + value + ","
 					+ "\"device_id\": \"" + deviceId + "\","
-					+ "\"lat\": " + lat + ","
-					+ "\"lon\": " + lon + "}";
+					+ "\"lat\": " + lat.ToString(CultureInfo.InvariantCulture) + ","
+					+ "\"lon\": " + lon.ToString(CultureInfo.InvariantCulture) + "}";
 		
 		Debug.Log ("Вэбсокет отослал данные:\n" + send);
 		waitingMessage = true;

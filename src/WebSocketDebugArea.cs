@@ -16,9 +16,18 @@ public class WebSocketDebugArea : MonoBehaviour
 
 	public Button connectButton;
 
+	// The socket raises its events on its own thread; their changes to the UI are run here, on the main thread.
+	readonly System.Collections.Concurrent.ConcurrentQueue<Action> onMainThread = new System.Collections.Concurrent.ConcurrentQueue<Action>();
+
 	void Start ()
 	{
 	
+	}
+
+	void Update ()
+	{
+		Action action;
+		while (onMainThread.TryDequeue(out action)) action();
 	}
 
 	public void clearIncoming()
@@ -50,7 +59,7 @@ public class WebSocketDebugArea : MonoBehaviour
 				webProtocolInstance.initSocket();
 			}
 			
-			webProtocolInstance.ws.OnOpen += (sender, e) =>
+			webProtocolInstance.ws.OnOpen += (sender, e) => onMainThread.Enqueue(() =>
 			{
 				if (incomingServerDataText != null)
 				{
@@ -66,9 +75,9 @@ public class WebSocketDebugArea : MonoBehaviour
 				{
 					connectButton.interactable = false;
 				}
-			};
+			});
 			
-			webProtocolInstance.ws.OnMessage += (sender, e) =>
+			webProtocolInstance.ws.OnMessage += (sender, e) => onMainThread.Enqueue(() =>
 			{
 				if (e.IsText)
 				{
@@ -87,18 +96,18 @@ public class WebSocketDebugArea : MonoBehaviour
 							"--message--BINARY[" + e.RawData.Length + "]";
 					}
 				}
-			};
+			});
 			
-			webProtocolInstance.ws.OnError += (sender, e) =>
+			webProtocolInstance.ws.OnError += (sender, e) => onMainThread.Enqueue(() =>
 			{
 				if (incomingServerDataText != null)
 				{
 					incomingServerDataText.text += (incomingServerDataText.text.Length > 0 ? "\n" : string.Empty) +
 						"--error--\n" + e.Message;
 				}
-			};
+			});
 			
-			webProtocolInstance.ws.OnClose += (sender, e) =>
+			webProtocolInstance.ws.OnClose += (sender, e) => onMainThread.Enqueue(() =>
 			{
 				if (incomingServerDataText != null)
 				{
@@ -115,7 +124,7 @@ public class WebSocketDebugArea : MonoBehaviour
 				{
 					connectButton.interactable = true;
 				}
-			};
+			});
 
 			webProtocolInstance.connectWebSocket();
 		}

@@ -65,6 +65,7 @@ public abstract class AppTest : IDisposable
 
     public void Dispose()
     {
+        System.Globalization.CultureInfo.CurrentCulture = System.Globalization.CultureInfo.InvariantCulture;
         Assert.Empty(EngineHost.exceptions);
         EngineHost.Reset();
     }

@@ -179,6 +179,7 @@ public class JobTests : AppTest
     [Fact]
     public void VotePracticeThenRealVoteOverWebSocket()
     {
+        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("ru-RU");  // a phone that writes decimal commas
         AtRedSquare();
         int before = Total(101);
         Run("tap VoteButton", "wait 1.3");
@@ -236,6 +237,7 @@ public class JobTests : AppTest
     [Fact]
     public void RouteToBoothIsDrawnAndFollowsTheMap()
     {
+        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("ru-RU");  // a phone that writes decimal commas
         AtRedSquare();
         Run("tap RouteButton");
         LineConstructor route = scene.routeController.lineConstructor;
