@@ -51,8 +51,11 @@ public class Main : MonoBehaviour
         }
 
         // Settings are copied on every call so the capture follows the main camera's current
-        // position and setup.
+        // position and setup; the copy would also take the main camera's target texture, so the
+        // capture texture is put back.
+        RenderTexture keptTexture = screenshotCamera.targetTexture;
         screenshotCamera.CopyFrom(mainCamera);
+        screenshotCamera.targetTexture = keptTexture;
         RenderTexture rTex;
         if (screenshotCamera.targetTexture == null)
         {
@@ -97,6 +100,7 @@ public class Main : MonoBehaviour
         screenshotCamera.gameObject.SetActive(false);
 
         byte[] bytes = currentScreenshotTexture.EncodeToJPG(100);
+        Destroy(currentScreenshotTexture);
 
         string filename = Application.persistentDataPath + "/vzlom_screenshot_" + System.DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss") + ".jpg";
         savedScreenshotPath = filename;
@@ -116,7 +120,7 @@ public class Main : MonoBehaviour
     /// </summary>
     public void addImageToAndroidGallery(string fullFilePath)
     {
-        long dateTaken = DateTime.Now.ToFileTime();
+        long dateTaken = DateTimeOffset.Now.ToUnixTimeMilliseconds();
         AndroidJavaObject _image = new AndroidJavaObject("android.content.ContentValues");
         _image.Call("put", new AndroidJavaObject("java.lang.String", new object[] { "datetaken" }), new AndroidJavaObject("java.lang.Long", new object[] { dateTaken }));
         _image.Call("put", new AndroidJavaObject("java.lang.String", new object[] { "mime_type" }), new AndroidJavaObject("java.lang.String", new object[] { "image/jpeg" }));
@@ -139,7 +143,7 @@ public class Main : MonoBehaviour
 
     public void addVideoToAndroidGallery(string fullFilePath)
     {
-        long dateTaken = DateTime.Now.ToFileTime();
+        long dateTaken = DateTimeOffset.Now.ToUnixTimeMilliseconds();
         AndroidJavaObject _video = new AndroidJavaObject("android.content.ContentValues");
         _video.Call("put", new AndroidJavaObject("java.lang.String", new object[] { "datetaken" }), new AndroidJavaObject("java.lang.Long", new object[] { dateTaken }));
         _video.Call("put", new AndroidJavaObject("java.lang.String", new object[] { "mime_type" }), new AndroidJavaObject("java.lang.String", new object[] { "video/mp4" }));

@@ -348,6 +348,13 @@ public class JobTests : AppTest
         byte[] jpeg = File.ReadAllBytes(path);
         Assert.Equal(new byte[] { 0xFF, 0xD8 }, new[] { jpeg[0], jpeg[1] });
         Assert.Contains("ContentValues.put(java.lang.String(\"_data\"), java.lang.String(\"" + path + "\"))", output);
+        // The date taken is in milliseconds since 1970, as the gallery reads it.
+        long taken = long.Parse(System.Text.RegularExpressions.Regex.Match(output, @"java\.lang\.Long\((\d+)\)").Groups[1].Value);
+        Assert.InRange(DateTimeOffset.Now.ToUnixTimeMilliseconds() - taken, 0, 60000);
+        // A second screenshot renders into the same texture.
+        Texture texture = scene.Get<RawImage>("Screenshot").texture;
+        Run("tap ScreenshotButton");
+        Assert.Same(texture, scene.Get<RawImage>("Screenshot").texture);
         Assert.Contains("insert(Media.EXTERNAL_CONTENT_URI", output);
         Assert.Contains("file \"" + path + "\"", output);
         Assert.Contains("OpenURL https://example.com/", Output(() => scene.main.openUrl("https://example.com/")));

@@ -184,7 +184,8 @@ namespace UnityEngine
                 roots.Remove(go);
                 return;
             }
-            var c = (Component)obj;
+            var c = obj as Component;
+            if (c == null) { obj.destroyed = true; return; }   // an asset such as a texture
             if (c is MonoBehaviour mb)
             {
                 if (mb.gameObject.activeInHierarchy) mb.Deactivate();

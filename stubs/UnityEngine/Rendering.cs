@@ -53,12 +53,13 @@ namespace UnityEngine
 
         internal static void ResetAll() { all.Clear(); _main = null; }
 
-        // Copies the settings and the transform's position and rotation; targetTexture stays.
+        // Copies the settings, targetTexture among them, and the transform's position and rotation.
         public void CopyFrom(Camera other)
         {
             fieldOfView = other.fieldOfView;
             nearClipPlane = other.nearClipPlane;
             farClipPlane = other.farClipPlane;
+            targetTexture = other.targetTexture;
             transform.position = other.transform.position;
             transform.rotation = other.transform.rotation;
         }
