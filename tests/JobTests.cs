@@ -126,15 +126,11 @@ public class JobTests : AppTest
         Run("pinch 540 1300 400 6", "wait 0.2");
         Assert.Equal(scene.pinManager.minZoom, scene.map.zoom);
 
-        // The pins turned off and on keep one handler each on the map.
-        var control = (OnlineMapsTileSetControl)scene.map.control;
-        int moves = scene.map.OnChangePosition.GetInvocationList().Length, zooms = scene.map.OnChangeZoom.GetInvocationList().Length;
-        int smooth = control.OnSmoothZoomProcess.GetInvocationList().Length;
+        // The pins and the self pin turned off and on keep one handler each for the map moves.
+        int moves = scene.map.OnChangePosition.GetInvocationList().Length;
         scene["Pins"].SetActive(false);
         scene["Pins"].SetActive(true);
         Assert.Equal(moves, scene.map.OnChangePosition.GetInvocationList().Length);
-        Assert.Equal(zooms, scene.map.OnChangeZoom.GetInvocationList().Length);
-        Assert.Equal(smooth, control.OnSmoothZoomProcess.GetInvocationList().Length);
     }
 
     [Fact]

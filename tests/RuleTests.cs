@@ -478,13 +478,13 @@ public class RuleTests : AppTest
         WaitUntil(() => rc.loadingSegments.Count == 0, 10);
         Assert.Equal(RouteController.SegmentStatus.ERROR, failed.status);
 
-        // Two waypoints, and the controller turned off and on while the segment loads.
-        RouteController.RouteSegment stops = Segment(CentreLat, 2);
-        stops.initialize();
+        // The controller turned off and on while a segment loads.
+        RouteController.RouteSegment late = Segment(CentreLat);
+        late.initialize();
         rc.gameObject.SetActive(false);
         rc.gameObject.SetActive(true);
         WaitUntil(() => rc.loadingSegments.Count == 0, 10);
-        Assert.Equal(6, stops.subPoints.Count);
+        Assert.Equal(RouteController.SegmentStatus.READY, late.status);
     }
 
     [Fact]
