@@ -64,9 +64,9 @@ public class CameraController : MonoBehaviour {
 		if(pinContainer == null)return;
 
 		if(armode){
-			// Asin of the normalized x acceleration times 57.29578 gives degrees, from -90 to 90.
+			// Asin of the normalized x acceleration times Rad2Deg gives degrees, from -90 to 90.
 			// Lying flat gives 0, on its right edge about 90.
-			float currentUp = Mathf.Asin (Input.acceleration.normalized.x) * 57.29578f;
+			float currentUp = Mathf.Asin (Input.acceleration.normalized.x) * Mathf.Rad2Deg;
 			// Lerp at 0.15 against only the previous raw reading, not the previous output, so it
 			// damps a single frame of jitter but is not a running filter.
 			pinContainer.localRotation = Quaternion.Euler(new Vector3(0, 0, Mathf.Lerp(previewAngleUp, currentUp, 0.15f)));

@@ -168,7 +168,7 @@ public class LineConstructor : MonoBehaviour
             // Converts the segment's angle from radians to degrees; the line prefab is assumed to
             // span one unit along local x starting at its pivot, so scaling x by the segment
             // length makes it reach the next point.
-            lines[i].transform.localRotation = Quaternion.Euler(new Vector3(0, 0, Mathf.Atan2(points[i + 1].y - points[i].y, points[i + 1].x - points[i].x) * 57.29578f));
+            lines[i].transform.localRotation = Quaternion.Euler(new Vector3(0, 0, Mathf.Atan2(points[i + 1].y - points[i].y, points[i + 1].x - points[i].x) * Mathf.Rad2Deg));
             lines[i].transform.localScale = new Vector3(Vector2.Distance(points[i + 1], points[i]), thickness, thickness);
         }
     }
