@@ -66,7 +66,7 @@ public class Main : MonoBehaviour
             // 1.067 and a size of 1152×2048. Taller screens keep their own size.
             if (Screen.height < 2048)
             {
-                scale = 2048.0f / (float)Screen.height;
+                scale = 2048.0f / Screen.height;
                 w = (int)(Screen.width * scale);
                 h = 2048;
             }
@@ -90,7 +90,7 @@ public class Main : MonoBehaviour
         RenderTexture savedActive = RenderTexture.active;
         RenderTexture.active = screenshotCamera.targetTexture;
         Texture2D currentScreenshotTexture = new Texture2D(screenshotCamera.targetTexture.width, screenshotCamera.targetTexture.height);
-        currentScreenshotTexture.ReadPixels(new Rect(0, 0, (float)screenshotCamera.targetTexture.width, (float)screenshotCamera.targetTexture.height), 0, 0);
+        currentScreenshotTexture.ReadPixels(new Rect(0, 0, screenshotCamera.targetTexture.width, screenshotCamera.targetTexture.height), 0, 0);
         currentScreenshotTexture.Apply();
         RenderTexture.active = savedActive;
         screenshotRawImage.texture = screenshotCamera.targetTexture;

@@ -222,7 +222,7 @@ public class MapUIController : MonoBehaviour
             if (displayDelta)
             {
                 if (PinManager.instance.lastShakedPin != null)
-                    PinManager.instance.lastShakedPin.updateInfo((float)PinManager.instance.lastDeltaVibes, shakeController.trump);
+                    PinManager.instance.lastShakedPin.updateInfo(PinManager.instance.lastDeltaVibes, shakeController.trump);
             }
             else
             {

@@ -256,12 +256,12 @@ public class PinAnimatorController : MonoBehaviour {
 
 		// Each bar has a floor of a quarter of its max, so zero or negative tallies still show a
 		// stub. With totalVotes 8 and donaldVotes 4, the value is max(2, 2 + 3) = 5 out of 8.
-		manager.pinInfoDonald.value = Mathf.Max(0.25f * Mathf.Max((float) data.totalVotes,1.0f),0.25f * Mathf.Max((float)data.totalVotes,1.0f) + 0.75f *  data.donaldVotes);
-		manager.pinInfoDonald.maxValue = (float) Mathf.Max(data.totalVotes, 1);
+		manager.pinInfoDonald.value = Mathf.Max(0.25f * Mathf.Max(data.totalVotes,1.0f),0.25f * Mathf.Max(data.totalVotes,1.0f) + 0.75f *  data.donaldVotes);
+		manager.pinInfoDonald.maxValue = Mathf.Max(data.totalVotes, 1);
 		manager.pinInfoDonaldText.text = data.donaldVotes.ToString();
 		
-		manager.pinInfoHillary.value = Mathf.Max(0.25f * Mathf.Max((float) data.totalVotes,1.0f),0.25f * Mathf.Max((float)data.totalVotes,1.0f) + 0.75f *  data.hillaryVotes);
-		manager.pinInfoHillary.maxValue = (float) Mathf.Max(data.totalVotes, 1);
+		manager.pinInfoHillary.value = Mathf.Max(0.25f * Mathf.Max(data.totalVotes,1.0f),0.25f * Mathf.Max(data.totalVotes,1.0f) + 0.75f *  data.hillaryVotes);
+		manager.pinInfoHillary.maxValue = Mathf.Max(data.totalVotes, 1);
 		manager.pinInfoHillaryText.text = data.hillaryVotes.ToString();
 
 		// Runs updateInfo again shortly after opening, so pivots and the description are refreshed
@@ -278,8 +278,8 @@ public class PinAnimatorController : MonoBehaviour {
 		
 		// A nonzero deltaVibes is taken off only the side chosen by the trump flag. The bar and
 		// label then show that side's count without the delta.
-		manager.pinInfoDonald.value = Mathf.Max(0.25f * Mathf.Max((float) data.totalVotes,1.0f),0.25f * Mathf.Max((float)data.totalVotes,1.0f) + 0.75f * (trump && deltaVibes != 0 ? data.donaldVotes - deltaVibes : data.donaldVotes));
-		manager.pinInfoDonald.maxValue = (float) Mathf.Max(data.totalVotes, 1);
+		manager.pinInfoDonald.value = Mathf.Max(0.25f * Mathf.Max(data.totalVotes,1.0f),0.25f * Mathf.Max(data.totalVotes,1.0f) + 0.75f * (trump && deltaVibes != 0 ? data.donaldVotes - deltaVibes : data.donaldVotes));
+		manager.pinInfoDonald.maxValue = Mathf.Max(data.totalVotes, 1);
 		manager.pinInfoDonaldText.text = (trump && deltaVibes != 0 ? data.donaldVotes - deltaVibes : data.donaldVotes).ToString();
 		// Negative counts are pivoted from the left corner and others from the right, so the label
 		// sits on the matching side.
@@ -289,8 +289,8 @@ public class PinAnimatorController : MonoBehaviour {
 			manager.pinInfoDonaldText.rectTransform.pivot = new Vector2(1,0);
 		}
 		
-		manager.pinInfoHillary.value = Mathf.Max(0.25f * Mathf.Max((float) data.totalVotes,1.0f),0.25f * Mathf.Max((float)data.totalVotes,1.0f) + 0.75f * (!trump && deltaVibes != 0 ? data.hillaryVotes - deltaVibes : data.hillaryVotes));
-		manager.pinInfoHillary.maxValue = (float) Mathf.Max(data.totalVotes, 1);
+		manager.pinInfoHillary.value = Mathf.Max(0.25f * Mathf.Max(data.totalVotes,1.0f),0.25f * Mathf.Max(data.totalVotes,1.0f) + 0.75f * (!trump && deltaVibes != 0 ? data.hillaryVotes - deltaVibes : data.hillaryVotes));
+		manager.pinInfoHillary.maxValue = Mathf.Max(data.totalVotes, 1);
 		manager.pinInfoHillaryText.text = (!trump && deltaVibes != 0 ? data.hillaryVotes - deltaVibes : data.hillaryVotes).ToString();
 		if (data.hillaryVotes < 0) {
 			manager.pinInfoHillaryText.rectTransform.pivot = Vector2.zero;

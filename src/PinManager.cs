@@ -140,7 +140,7 @@ public class PinManager : MonoBehaviour {
             return;
         }
 
-        float distance = Vector2.Distance(new Vector2((float)OnlineMaps.instance.position.x, (float)OnlineMaps.instance.position.y), lastRequestPosition);
+        float distance = Vector2.Distance(new Vector2(OnlineMaps.instance.position.x, OnlineMaps.instance.position.y), lastRequestPosition);
 
         if (zlData == null)
         {
@@ -150,7 +150,7 @@ public class PinManager : MonoBehaviour {
 
         if (distance > zlData.distanceInDegrees * 1 || forceRequest)
         {
-            lastRequestPosition = new Vector2((float)OnlineMaps.instance.position.x, (float)OnlineMaps.instance.position.y);
+            lastRequestPosition = new Vector2(OnlineMaps.instance.position.x, OnlineMaps.instance.position.y);
 
             // Re-measured at the new centre, so the request radius matches the current zoom and
             // latitude.
