@@ -663,23 +663,23 @@ public class PinManager : MonoBehaviour {
     // Pin selecting
     public void selectNearestGeoPin()
     {
-        Vector2 lhs = new Vector2(Input.location.lastData.longitude, Input.location.lastData.latitude);
+        Vector2 userPosition = new Vector2(Input.location.lastData.longitude, Input.location.lastData.latitude);
         float minimalDistance = float.MaxValue;
-        int minId = 0;
+        int minIndex = 0;
         float distance = 0f;
         for (int i = 0; i < pinDatas.Length; i++)
         {
-            distance = OnlineMapsUtils.DistanceBetweenPoints(lhs, new Vector2((float)pinDatas[i].lng, (float)pinDatas[i].lat)).magnitude;
+            distance = OnlineMapsUtils.DistanceBetweenPoints(userPosition, new Vector2((float)pinDatas[i].lng, (float)pinDatas[i].lat)).magnitude;
             if (minimalDistance > distance)
             {
                 minimalDistance = distance;
-                minId = i;
+                minIndex = i;
             }
         }
 
-        if (pinDatas != null && minId < pinDatas.Length)
+        if (pinDatas != null && minIndex < pinDatas.Length)
         {
-            setSelectedPin(pinDatas[minId].pin);
+            setSelectedPin(pinDatas[minIndex].pin);
         }
     }
 

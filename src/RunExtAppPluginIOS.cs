@@ -7,7 +7,6 @@ public class RunExtAppPluginIOS : MonoBehaviour
     /// </summary>
     public static bool openUrl(string url)
     {
-        bool result = false;
-        return result;
+        return false;
     }
 }
