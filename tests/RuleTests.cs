@@ -1,4 +1,4 @@
-// Rules, branches and error paths that the app's jobs rest on, checked through the first commit's
+// Rules, branches and error paths that the app's jobs rest on, checked through the app's
 // own scripts as the scene joins them (the jobs themselves are tested end to end elsewhere).
 using System;
 using System.Collections;
